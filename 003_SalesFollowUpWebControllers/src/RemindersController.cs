@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
 using SalesFollowUp.Application.Abstractions;
 using SalesFollowUp.Application.Interfaces;
+using SalesFollowUp.Application.Models;
 using SalesFollowUp.Infrastructure.Email;
 using SalesFollowUp.Web.Infrastructure;
 using SalesFollowUp.Web.Models;

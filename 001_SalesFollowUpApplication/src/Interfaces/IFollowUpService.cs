@@ -27,7 +27,7 @@ public interface IFollowUpService
     /// Resolves the prefill for completing a follow-up, either from an existing
     /// activity id or from a lead id.
     /// </summary>
-    Task<CompleteFollowUpInput> PrepareCompletionAsync(int? activityId, int? leadId, CancellationToken ct = default);
+    Task<CompleteFollowUpInput> PrepareCompletionAsync(int? activityId = null, int? leadId = null, CancellationToken ct = default);
 
     /// <summary>
     /// Returns an int id, which callers can use to link to the recorded outcome.

@@ -17,5 +17,5 @@ public interface IReminderSettingsService
     /// Page size defaults to 20; page numbering is set by the implementation.
     /// </summary>
     Task<PagedResult<NotificationLogDto>> GetLogsAsync(
-        string userId, int page, int pageSize = 20, CancellationToken ct = default);
+        string? userId, int page, int pageSize = 20, CancellationToken ct = default);
 }

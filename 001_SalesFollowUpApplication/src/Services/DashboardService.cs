@@ -31,7 +31,7 @@ public class DashboardService : IDashboardService
         // Only pending activities, visible to the current user; this query is reused and runs once
         // per list below.
         var activities = _db.FollowUpActivities.AsNoTracking().VisibleTo(_user)
-            .Where(a => a.Status == ActivityStatus.Pending);
+            .Where(a => a.Status == FollowUpStatus.Pending);
         var items = Projections.FollowUpItem(now);
 
         var dueToday = await activities.Where(a => a.ScheduledAt >= today && a.ScheduledAt < tomorrow)

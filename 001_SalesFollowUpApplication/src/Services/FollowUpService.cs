@@ -117,7 +117,7 @@ public class FollowUpService : IFollowUpService
         }
 
         // Won and Lost are treated as closing outcomes, so no next activity is proposed for them.
-        input.ScheduleNext = input.NewStatus is not (LeadStatus.Won or LeadStatus.Lost);
+        input.ScheduleNext = input.NewStatus is not (LeadStatus.Closed or LeadStatus.Lost);
         input.NextScheduledAt = NextBusinessDay(_clock.Now);
         return input;
     }

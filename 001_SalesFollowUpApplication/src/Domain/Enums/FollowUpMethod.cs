@@ -1,0 +1,8 @@
+namespace SalesFollowUp.Domain.Enums;
+
+public enum FollowUpMethod
+{
+    Call,
+    Email,
+    Meeting
+}

@@ -1,0 +1,8 @@
+namespace SalesFollowUp.Domain.Enums;
+
+public enum FollowUpPriority
+{
+    Low,
+    Normal,
+    High
+}

@@ -1,0 +1,8 @@
+namespace SalesFollowUp.Domain.Enums;
+
+public enum FollowUpStatus
+{
+    Pending,
+    Completed,
+    Cancelled
+}

@@ -1,0 +1,8 @@
+namespace SalesFollowUp.Domain.Enums;
+
+public enum LeadSource
+{
+    Website,
+    Referral,
+    Other
+}
