@@ -3,6 +3,7 @@ using SalesFollowUp.Application.Common;
 using SalesFollowUp.Application.Interfaces;
 using SalesFollowUp.Application.Models;
 using SalesFollowUp.Application.Services;
+using SalesFollowUp.Domain.Entities;
 using SalesFollowUp.Domain.Enums;
 
 namespace SalesFollowUp.Tests;
@@ -26,21 +27,16 @@ public class FollowUpServiceTests : IDisposable
     [Fact]
     public async Task A_changed_time_clears_the_sent_reminder_and_an_unchanged_one_keeps_it()
     {
-        var lead = _db.Lead("Ann", "m1");
-        var id = await Service().ScheduleAsync(new FollowUpInput { LeadId = lead.Id, ScheduledAt = TestDb.Noon });
-        async Task<DateTime?> UpdateAndReadAsync(DateTime at)
-        {
-            using (var db = _db.New())
-            {
-                (await db.FollowUpActivities.FindAsync(id))!.ReminderSentAt = TestDb.Noon;
-                await db.SaveChangesAsync();
-            }
-            await Service().UpdateAsync(id, new FollowUpInput { LeadId = lead.Id, ScheduledAt = at, Notes = "moved" });
-            return (await _db.New().FollowUpActivities.FindAsync(id))!.ReminderSentAt;
-        }
+        var lead = _db.Lead("Ann", "m1").Id;
+        var kept = _db.Add(new FollowUpActivity { LeadId = lead, ScheduledAt = TestDb.Noon, ReminderSentAt = TestDb.Noon });
+        var moved = _db.Add(new FollowUpActivity { LeadId = lead, ScheduledAt = TestDb.Noon, ReminderSentAt = TestDb.Noon });
 
-        Assert.NotNull(await UpdateAndReadAsync(TestDb.Noon));
-        Assert.Null(await UpdateAndReadAsync(TestDb.Noon.AddHours(1)));
+        await Service().UpdateAsync(kept.Id, new FollowUpInput { LeadId = lead, ScheduledAt = TestDb.Noon, Notes = "same time" });
+        await Service().UpdateAsync(moved.Id, new FollowUpInput { LeadId = lead, ScheduledAt = TestDb.Noon.AddHours(1) });
+
+        using var db = _db.New();
+        Assert.Equal(TestDb.Noon, (await db.FollowUpActivities.FindAsync(kept.Id))!.ReminderSentAt);
+        Assert.Null((await db.FollowUpActivities.FindAsync(moved.Id))!.ReminderSentAt);
     }
 
     [Fact]

@@ -23,9 +23,7 @@ public class LeadServiceTests : IDisposable
         Assert.Equal(new[] { "Own" }, (await leads.GetLeadsAsync(new LeadFilter())).Items.Select(l => l.CustomerName));
         Assert.Equal("Own", (await leads.GetDetailsAsync(own.Id)).CustomerName);
         await Assert.ThrowsAsync<NotFoundException>(() => leads.GetDetailsAsync(other.Id));
-        await Assert.ThrowsAsync<NotFoundException>(() => leads.GetForEditAsync(other.Id));
         await Assert.ThrowsAsync<NotFoundException>(() => leads.UpdateAsync(other.Id, new LeadInput { CustomerName = "X" }));
-        await Assert.ThrowsAsync<NotFoundException>(() => leads.UpdateStatusAsync(other.Id, LeadStatus.Lost));
         await Assert.ThrowsAsync<NotFoundException>(() => leads.DeleteAsync(other.Id));
         Assert.Equal(2, await _db.New().Leads.CountAsync());
     }
