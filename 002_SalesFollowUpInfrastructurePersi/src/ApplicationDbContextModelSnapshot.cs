@@ -179,7 +179,6 @@ namespace SalesFollowUp.Infrastructure.Persistence.Migrations
 
                     b.Property<string>("FullName")
                         .IsRequired()
-                        .HasMaxLength(150)
                         .HasColumnType("TEXT");
 
                     b.Property<bool>("IsActive")

@@ -11,7 +11,7 @@ using SalesFollowUp.Infrastructure.Persistence;
 namespace SalesFollowUp.Infrastructure.Persistence.Migrations
 {
     [DbContext(typeof(ApplicationDbContext))]
-    [Migration("20261214141654_InitialCreate")]
+    [Migration("20261214142623_InitialCreate")]
     partial class InitialCreate
     {
         /// <inheritdoc />
@@ -182,7 +182,6 @@ namespace SalesFollowUp.Infrastructure.Persistence.Migrations
 
                     b.Property<string>("FullName")
                         .IsRequired()
-                        .HasMaxLength(150)
                         .HasColumnType("TEXT");
 
                     b.Property<bool>("IsActive")

@@ -29,7 +29,7 @@ namespace SalesFollowUp.Infrastructure.Persistence.Migrations
                 columns: table => new
                 {
                     Id = table.Column<string>(type: "TEXT", nullable: false),
-                    FullName = table.Column<string>(type: "TEXT", maxLength: 150, nullable: false),
+                    FullName = table.Column<string>(type: "TEXT", nullable: false),
                     IsActive = table.Column<bool>(type: "INTEGER", nullable: false),
                     EmailRemindersEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
                     ReminderMinutesBefore = table.Column<int>(type: "INTEGER", nullable: false),

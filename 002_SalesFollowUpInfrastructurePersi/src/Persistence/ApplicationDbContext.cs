@@ -21,8 +21,6 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser>, IApplica
     {
         base.OnModelCreating(builder);
 
-        builder.Entity<ApplicationUser>(e => e.Property(u => u.FullName).HasMaxLength(150));
-
         builder.Entity<Lead>(e =>
         {
             e.Property(l => l.CustomerName).HasMaxLength(150).IsRequired();
