@@ -16,7 +16,10 @@ public class DashboardHistorySettingsTests : IDisposable
     public async Task Dashboard_counts_a_known_set_and_a_member_sees_only_their_leads()
     {
         var ann = _db.Lead("Ann", "m1").Id;
-        _db.Lead("Won", "m1", LeadStatus.Closed);
+        await new FollowUpService(_db.New(), TestDb.M1, new FixedClock(TestDb.Noon)).CompleteAsync(new CompleteFollowUpInput
+        {   // completed as Won on Sunday of last week
+            LeadId = _db.Lead("Won", "m1").Id, InteractionDate = new DateTime(2026, 12, 13, 10, 0, 0), DiscussionNotes = "n", NewStatus = LeadStatus.Closed
+        });
         _db.Lead("Lost", "m2", LeadStatus.Lost);
         var bob = _db.Lead("Bob", "m2", LeadStatus.Contacted).Id;
         var noon = TestDb.Noon;
@@ -31,7 +34,7 @@ public class DashboardHistorySettingsTests : IDisposable
         var all = await new DashboardService(_db.New(), TestDb.Admin, new FixedClock(noon)).GetDashboardAsync();
         Assert.Equal((2, 2, 2, 1, 1, 1), (all.TotalActiveLeads, all.DueTodayCount, all.OverdueCount, all.CompletedThisWeek, all.WonCount, all.LostCount));
         Assert.Single(all.Upcoming);
-        Assert.Equal(2, all.RecentActivity.Count);
+        Assert.Equal(3, all.RecentActivity.Count);
         Assert.Equal(1, all.LeadsByStatus[LeadStatus.New]);
 
         var mine = await new DashboardService(_db.New(), TestDb.M2, new FixedClock(noon)).GetDashboardAsync();
