@@ -72,14 +72,14 @@ public class ReminderService : IReminderService
         // Only failed reminder sends are counted, so the MaxAttemptsPerFollowUp cap applies to
         // failures. A successful send sets ReminderSentAt, which keeps the row out of later
         // queries anyway.
-        var attemptsByActivity = (await _db.NotificationLogs
+        var attemptsByActivity = await _db.NotificationLogs
                 .Where(n => n.Type == NotificationType.FollowUpReminder
                          && !n.Success
                          && n.FollowUpActivityId != null
                          && dueIds.Contains(n.FollowUpActivityId.Value))
                 .GroupBy(n => n.FollowUpActivityId!.Value)
                 .Select(g => new { Id = g.Key, Count = g.Count() })
-                .ToDictionaryAsync(x => x.Id, x => x.Count, ct));
+                .ToDictionaryAsync(x => x.Id, x => x.Count, ct);
 
         int sent = 0;
         foreach (var fu in candidates)
@@ -134,7 +134,7 @@ public class ReminderService : IReminderService
                          && a.Status == FollowUpStatus.Pending
                          && a.ScheduledAt < tomorrow)   // overdue + today
                 .OrderBy(a => a.ScheduledAt)
-                .Select(Common.Projections.FollowUpItem(now))
+                .Select(Projections.FollowUpItem(now))
                 .ToListAsync(ct);
 
             // Mark as done even when there's nothing to report — we don't want the loop to retry

@@ -86,7 +86,7 @@ public class FollowUpsController : Controller
         var input = new FollowUpInput
         {
             LeadId = leadId ?? 0,
-            ScheduledAt = (date?.Date.AddHours(10)) ?? FollowUpService.NextBusinessDay(_clock.Now)
+            ScheduledAt = date?.Date.AddHours(10) ?? FollowUpService.NextBusinessDay(_clock.Now)
         };
         return View(await FormAsync(null, input, ct));
     }

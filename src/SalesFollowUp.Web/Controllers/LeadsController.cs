@@ -68,8 +68,7 @@ namespace SalesFollowUp.Web.Controllers
             // the form.
             if (!ModelState.IsValid)
             {
-                var bad = await FormAsync(null, input, ct);
-                return View(bad);
+                return View(await FormAsync(null, input, ct));
             }
 
             var id = await _leads.CreateAsync(input, ct);
@@ -94,8 +93,7 @@ namespace SalesFollowUp.Web.Controllers
         {
             if (!ModelState.IsValid)
             {
-                var bad = await FormAsync(id, input, ct);
-                return View(bad);
+                return View(await FormAsync(id, input, ct));
             }
 
             await _leads.UpdateAsync(id, input, ct);
